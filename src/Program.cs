@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -56,5 +58,79 @@ static class Program {
         Application.SetCompatibleTextRenderingDefault(false);
         Application.Run(new SetupForm(args));
         return 0;
+    }
+}
+
+class SetupForm : Form {
+    Dictionary<string, string> a;
+    TextBox dir = new TextBox();
+    Label msg = new Label();
+    Button go = new Button();
+    int shots;
+
+    public SetupForm(Dictionary<string, string> args) {
+        a = args;
+        bool un = a.ContainsKey("uninstall"), lay = a.ContainsKey("layout");
+        Text = un ? "Uninstall" : "Setup";
+        go.Text = un ? "Uninstall" : lay ? "Download" : "Install";
+        dir.Text = Arg(lay ? "layout" : "dir");
+        Height = 150;
+        dir.SetBounds(10, 10, 265, 20);
+        msg.SetBounds(10, 40, 265, 30);
+        go.SetBounds(175, 75, 100, 25);
+        Controls.AddRange(new Control[] { dir, msg, go });
+        float f;
+        if (float.TryParse(Arg("scale"), NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
+            Font = new Font(Font.FontFamily, Font.Size * f);
+            Scale(new SizeF(f, f));
+        }
+        Shown += delegate { Picture(); };
+        go.Click += delegate { Run(un, lay); };
+    }
+
+    string Arg(string k) {
+        return a.ContainsKey(k) ? a[k] : "";
+    }
+
+    void Run(bool un, bool lay) {
+        string r = "ok", d = dir.Text, u = Arg("uninstaller");
+        try {
+            if (d == "") throw new Exception("Enter a folder.");
+            if (un) {
+                Directory.Delete(d, true);
+                if (u != "") File.Delete(u);
+            } else {
+                var feed = new Uri(new Uri(Environment.CurrentDirectory + "/"), Arg("feed"));
+                var wc = new WebClient();
+                string list = wc.DownloadString(feed);
+                // Lines as sha256sum prints them; the files lie beside the feed.
+                foreach (string line in list.Trim().Split('\n')) {
+                    string name = line.Substring(66).Trim(), to = Path.Combine(d, name);
+                    byte[] data = wc.DownloadData(new Uri(feed, name));
+                    if (BitConverter.ToString(SHA256.Create().ComputeHash(data)).Replace("-", "") != line.Substring(0, 64).ToUpper()) throw new Exception(name + " is damaged.");
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.WriteAllBytes(to, data);
+                }
+                if (lay) File.WriteAllText(Path.Combine(d, Path.GetFileName(feed.LocalPath)), list);
+                else File.Copy(Application.ExecutablePath, u != "" ? u : Path.Combine(d, "Uninstall.exe"), true);
+            }
+            msg.Text = "Done.";
+        } catch (Exception e) {
+            msg.Text = r = e.Message;
+        }
+        if (Arg("result") != "") File.WriteAllText(Arg("result"), r);
+        Picture();
+    }
+
+    // Under Mono DrawToBitmap paints only the background.
+    void Picture() {
+        string p = Arg("pictures");
+        if (p == "") return;
+        Application.DoEvents();
+        Directory.CreateDirectory(p);
+        var c = RectangleToScreen(ClientRectangle);
+        var b = new Bitmap(c.Width, c.Height);
+        Graphics.FromImage(b).CopyFromScreen(c.Location, Point.Empty, c.Size);
+        b.Save(Path.Combine(p, ++shots + ".png"), ImageFormat.Png);
     }
 }
