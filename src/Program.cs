@@ -95,7 +95,7 @@ class SetupForm : Form {
     void Run(bool un, bool lay) {
         string r = "ok", d = dir.Text, u = Arg("uninstaller");
         try {
-            if (d == "") throw new Exception("Enter a folder.");
+            if (d == "") throw new Exception("No folder.");
             if (un) {
                 Directory.Delete(d, true);
                 if (u != "") File.Delete(u);

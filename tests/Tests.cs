@@ -40,7 +40,7 @@ static class Tests {
         Run();
         Check("damaged file", R() == "a is damaged." && !File.Exists("app/a"));
         Check("scale", Run("scale", "2").Width > Run("dir", "").Width);
-        Check("empty folder box", R() != "ok");
+        Check("empty folder box", R() == "No folder.");
         Directory.Delete(t, true);
         Console.WriteLine(pass + " passed, " + fail + " failed");
         return fail;
