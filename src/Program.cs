@@ -48,7 +48,7 @@ static class Program {
                     var wa = new StringBuilder("--from-copy");
                     // Quotes are removed so each argument stays one quoted token; --from-copy
                     // stops the copy from relaunching again.
-                    foreach (string a in argv) wa.Append(" \"").Append(a.Replace("\"", "")).Append('"');
+                    foreach (string a in argv) wa.Append(" \"").Append(a.Replace("\"", "")).Append('\\', a.Length - a.TrimEnd('\\').Length).Append('"');
                     Process.Start(new ProcessStartInfo(tmp, wa.ToString()) { UseShellExecute = false });
                     return 0;
                 } catch {}
@@ -103,7 +103,7 @@ class SetupForm : Form {
                 var feed = new Uri(new Uri(Environment.CurrentDirectory + "/"), Arg("feed"));
                 var wc = new WebClient();
                 string list = wc.DownloadString(feed);
-                // Lines as sha256sum prints them; the files lie beside the feed.
+                // sha256sum lines; the files lie beside the feed.
                 foreach (string line in list.Trim().Split('\n')) {
                     string name = line.Substring(66).Trim(), to = Path.Combine(d, name);
                     byte[] data = wc.DownloadData(new Uri(feed, name));
