@@ -45,11 +45,11 @@ static class Program {
                 // If copying or starting fails, the uninstall runs in this process.
                 try {
                     File.Copy(self, tmp, true);
-                    var wa = new StringBuilder("--from-copy");
+                    var line = new StringBuilder("--from-copy");
                     // Quotes are removed so each argument stays one quoted token; --from-copy
                     // stops the copy from relaunching again.
-                    foreach (string a in argv) wa.Append(" \"").Append(a.Replace("\"", "")).Append('\\', a.Length - a.TrimEnd('\\').Length).Append('"');
-                    Process.Start(new ProcessStartInfo(tmp, wa.ToString()) { UseShellExecute = false });
+                    foreach (string a in argv) line.Append(" \"").Append(a.Replace("\"", "")).Append('\\', a.Length - a.TrimEnd('\\').Length).Append('"');
+                    Process.Start(new ProcessStartInfo(tmp, line.ToString()) { UseShellExecute = false });
                     return 0;
                 } catch {}
             }
